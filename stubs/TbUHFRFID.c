@@ -1,0 +1,256 @@
+/*
+ * Stand-in for the UHF RFID reader module's DLL TbUHFRFID.dll, which these machines lack.
+ * It is not the module: it keeps a field of tags read from the text file named by the
+ * environment variable TBUHFRFID_FIELD, one tag a line:
+ *   EPC (hex, whole 16-bit words)  RSSI (int)  access password (8 hex)  kill password (8 hex)
+ * and answers the library's eleven calls with the UR_ codes of UHfRfidException.cs.
+ * Built by TbUHFRFID.targets into libTbUHFRFID.dll.so beside the program that loads it.
+ */
+#include <stdio.h>
+#include <stdlib.h>
+#include <string.h>
+#include <stdint.h>
+
+#define UR_OK 0
+#define UR_ERR_INVALID_HANDLE 2
+#define UR_ERR_NO_TAGS 4
+#define UR_ERR_BUFFERTOOSMALL 7
+#define UR_ERR_DEVICENOTFOUND 9
+#define UR_ERR_KILL 0x10003
+#define UR_ERR_NOREPLY 0x10004
+#define UR_ERR_LOCK 0x10005
+#define UR_ERR_SELECT 0x10009
+#define UR_ERR_INVALID_PARAMETER2 0x1000F
+#define UR_ERR_MEMORY_OVERRUN 0x10083
+#define UR_ERR_MEMORY_LOCKED 0x10084
+
+#define EXPORT __attribute__((visibility("default")))
+#define MAX_TAGS 64
+#define MAX_EPC_WORDS 512
+#define MAX_HANDLES 16
+
+typedef struct {
+    uint16_t epc[MAX_EPC_WORDS];
+    int epcWords;
+    int rssi;
+    uint32_t access;
+    uint32_t kill;
+    uint16_t tid[4];
+    uint16_t user[32];
+    int lock[4];
+    int killed;
+} Tag;
+
+static Tag tags[MAX_TAGS];
+static int tagCount;
+static intptr_t handles[MAX_HANDLES];
+static intptr_t nextHandle = 1;
+static unsigned power = 30;
+static int cursor;
+static Tag *selected;
+
+static int isOpen(intptr_t h)
+{
+    for (int i = 0; h != 0 && i < MAX_HANDLES; i++)
+        if (handles[i] == h) return 1;
+    return 0;
+}
+
+static int hexWord(const char *s, uint16_t *w)
+{
+    char buf[5] = {0};
+    memcpy(buf, s, 4);
+    char *end;
+    *w = (uint16_t)strtoul(buf, &end, 16);
+    return *end == 0;
+}
+
+static int loadField(void)
+{
+    const char *path = getenv("TBUHFRFID_FIELD");
+    FILE *f = path ? fopen(path, "r") : NULL;
+    if (!f) return 0;
+    char epc[4 * MAX_EPC_WORDS + 1];
+    Tag t;
+    tagCount = 0;
+    while (tagCount < MAX_TAGS) {
+        memset(&t, 0, sizeof t);
+        int n = fscanf(f, "%2048s %d %8x %8x", epc, &t.rssi, &t.access, &t.kill);
+        if (n != 4) break;
+        size_t len = strlen(epc);
+        if (len % 4 != 0) continue;
+        t.epcWords = (int)(len / 4);
+        int ok = 1;
+        for (int i = 0; i < t.epcWords; i++) ok &= hexWord(epc + 4 * i, &t.epc[i]);
+        if (ok) tags[tagCount++] = t;
+    }
+    fclose(f);
+    cursor = 0;
+    selected = NULL;
+    return 1;
+}
+
+static int passcodeIs(const uint8_t *p, int len, uint32_t value)
+{
+    if (p == NULL || len != 4) return 0;
+    return (((uint32_t)p[0] << 24) | ((uint32_t)p[1] << 16) | ((uint32_t)p[2] << 8) | p[3]) == value;
+}
+
+/* Gives the bank's words, and their number; NULL for a bank outside 0..3. */
+static uint16_t *bankWords(Tag *t, int bank, int *words, uint16_t reserved[4])
+{
+    switch (bank) {
+    case 0:
+        reserved[0] = (uint16_t)(t->kill >> 16); reserved[1] = (uint16_t)t->kill;
+        reserved[2] = (uint16_t)(t->access >> 16); reserved[3] = (uint16_t)t->access;
+        *words = 4; return reserved;
+    case 1: *words = t->epcWords; return t->epc;
+    case 2: *words = 4; return t->tid;
+    case 3: *words = 32; return t->user;
+    default: return NULL;
+    }
+}
+
+EXPORT uint32_t OpenUHFReader(intptr_t *hReader)
+{
+    if (!loadField()) return UR_ERR_DEVICENOTFOUND;
+    for (int i = 0; i < MAX_HANDLES; i++) {
+        if (handles[i] == 0) {
+            handles[i] = nextHandle++;
+            *hReader = handles[i];
+            return UR_OK;
+        }
+    }
+    return UR_ERR_DEVICENOTFOUND;
+}
+
+EXPORT uint32_t CloseUHFReader(intptr_t hReader)
+{
+    for (int i = 0; hReader != 0 && i < MAX_HANDLES; i++) {
+        if (handles[i] == hReader) {
+            handles[i] = 0;
+            return UR_OK;
+        }
+    }
+    return UR_ERR_INVALID_HANDLE;
+}
+
+EXPORT uint32_t GetPower(intptr_t hReader, uint32_t *RFPower)
+{
+    if (!isOpen(hReader)) return UR_ERR_INVALID_HANDLE;
+    *RFPower = power;
+    return UR_OK;
+}
+
+EXPORT uint32_t SetPower(intptr_t hReader, int RFPower)
+{
+    if (!isOpen(hReader)) return UR_ERR_INVALID_HANDLE;
+    if (RFPower < 0 || RFPower > 30) return UR_ERR_INVALID_PARAMETER2;
+    power = (unsigned)RFPower;
+    return UR_OK;
+}
+
+static uint32_t copyTag(uint8_t *pEPC, int *pEPCLen, int *pRssi)
+{
+    while (cursor < tagCount && tags[cursor].killed) cursor++;
+    if (cursor >= tagCount) return UR_ERR_NO_TAGS;
+    Tag *t = &tags[cursor];
+    int len = t->epcWords * 2;
+    if (*pEPCLen < len) return UR_ERR_BUFFERTOOSMALL;
+    for (int i = 0; i < t->epcWords; i++) {
+        pEPC[2 * i] = (uint8_t)(t->epc[i] >> 8);
+        pEPC[2 * i + 1] = (uint8_t)t->epc[i];
+    }
+    *pEPCLen = len;
+    *pRssi = t->rssi;
+    cursor++;
+    return UR_OK;
+}
+
+EXPORT uint32_t FirstTag(intptr_t hReader, uint8_t *pEPC, int *pEPCLen, int *pRssi)
+{
+    if (!isOpen(hReader)) return UR_ERR_INVALID_HANDLE;
+    cursor = 0;
+    return copyTag(pEPC, pEPCLen, pRssi);
+}
+
+EXPORT uint32_t NextTag(intptr_t hReader, uint8_t *pEPC, int *pEPCLen, int *pRssi)
+{
+    if (!isOpen(hReader)) return UR_ERR_INVALID_HANDLE;
+    return copyTag(pEPC, pEPCLen, pRssi);
+}
+
+EXPORT uint32_t SelectTag(intptr_t hReader, const uint8_t *pEPC, int EPCLen)
+{
+    if (!isOpen(hReader)) return UR_ERR_INVALID_HANDLE;
+    for (int i = 0; i < tagCount; i++) {
+        Tag *t = &tags[i];
+        if (t->killed || t->epcWords * 2 != EPCLen) continue;
+        int same = 1;
+        for (int w = 0; w < t->epcWords; w++)
+            same &= pEPC[2 * w] == (uint8_t)(t->epc[w] >> 8) && pEPC[2 * w + 1] == (uint8_t)t->epc[w];
+        if (same) {
+            selected = t;
+            return UR_OK;
+        }
+    }
+    return UR_ERR_SELECT;
+}
+
+/* Checks the handle, the selected tag, the bank and the range of a read or a write. */
+static uint32_t checkRange(intptr_t hReader, int bank, int address, int count, uint16_t **mem, uint16_t reserved[4])
+{
+    int words = 0;
+    if (!isOpen(hReader)) return UR_ERR_INVALID_HANDLE;
+    if (selected == NULL) return UR_ERR_NOREPLY;
+    *mem = bankWords(selected, bank, &words, reserved);
+    if (*mem == NULL) return UR_ERR_INVALID_PARAMETER2;
+    if (address < 0 || count < 0 || address + count > words) return UR_ERR_MEMORY_OVERRUN;
+    return UR_OK;
+}
+
+EXPORT uint32_t ReadTag(intptr_t hReader, int Bank, int Address, const uint8_t *pPasscode, int PasscodeLen, uint16_t *pData, int DataLen)
+{
+    uint16_t reserved[4], *mem;
+    uint32_t err = checkRange(hReader, Bank, Address, DataLen, &mem, reserved);
+    if (err != UR_OK) return err;
+    memcpy(pData, mem + Address, (size_t)DataLen * 2);
+    return UR_OK;
+}
+
+EXPORT uint32_t WriteTag(intptr_t hReader, int Bank, int Address, const uint8_t *pPasscode, int PasscodeLen, const uint16_t *pData, int DataLen)
+{
+    uint16_t reserved[4], *mem;
+    uint32_t err = checkRange(hReader, Bank, Address, DataLen, &mem, reserved);
+    if (err != UR_OK) return err;
+    int state = selected->lock[Bank];
+    if (state == 3 || (state == 2 && !passcodeIs(pPasscode, PasscodeLen, selected->access)))
+        return UR_ERR_MEMORY_LOCKED;
+    memcpy(mem + Address, pData, (size_t)DataLen * 2);
+    if (Bank == 0) {
+        selected->kill = ((uint32_t)reserved[0] << 16) | reserved[1];
+        selected->access = ((uint32_t)reserved[2] << 16) | reserved[3];
+    }
+    return UR_OK;
+}
+
+EXPORT uint32_t KillTag(intptr_t hReader, const uint8_t *pPasscode, int PasscodeLen)
+{
+    if (!isOpen(hReader)) return UR_ERR_INVALID_HANDLE;
+    if (selected == NULL) return UR_ERR_NOREPLY;
+    if (selected->kill == 0 || !passcodeIs(pPasscode, PasscodeLen, selected->kill)) return UR_ERR_KILL;
+    selected->killed = 1;
+    selected = NULL;
+    return UR_OK;
+}
+
+EXPORT uint32_t LockTag(intptr_t hReader, int Action, int Bank, const uint8_t *pPasscode, int PasscodeLen)
+{
+    if (!isOpen(hReader)) return UR_ERR_INVALID_HANDLE;
+    if (selected == NULL) return UR_ERR_NOREPLY;
+    if (Action < 0 || Action > 3 || Bank < 0 || Bank > 3) return UR_ERR_INVALID_PARAMETER2;
+    int state = selected->lock[Bank];
+    if (state == 1 || state == 3 || !passcodeIs(pPasscode, PasscodeLen, selected->access)) return UR_ERR_LOCK;
+    selected->lock[Bank] = Action;
+    return UR_OK;
+}
