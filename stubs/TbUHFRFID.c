@@ -49,11 +49,33 @@ static unsigned power = 30;
 static int cursor;
 static Tag *selected;
 
+/* The slot that holds handle h; with h = 0, a free slot. NULL where there is none. */
+static intptr_t *slot(intptr_t h)
+{
+    for (int i = 0; i < MAX_HANDLES; i++)
+        if (handles[i] == h) return &handles[i];
+    return NULL;
+}
+
 static int isOpen(intptr_t h)
 {
-    for (int i = 0; h != 0 && i < MAX_HANDLES; i++)
-        if (handles[i] == h) return 1;
-    return 0;
+    return h != 0 && slot(h) != NULL;
+}
+
+/* The checks before every operation on the selected tag. */
+static uint32_t checkSelected(intptr_t hReader)
+{
+    if (!isOpen(hReader)) return UR_ERR_INVALID_HANDLE;
+    return selected == NULL ? UR_ERR_NOREPLY : UR_OK;
+}
+
+/* The EPC as the module hands it out: each word most significant byte first. */
+static void epcBytes(const Tag *t, uint8_t *out)
+{
+    for (int i = 0; i < t->epcWords; i++) {
+        out[2 * i] = (uint8_t)(t->epc[i] >> 8);
+        out[2 * i + 1] = (uint8_t)t->epc[i];
+    }
 }
 
 static int hexWord(const char *s, uint16_t *w)
@@ -113,26 +135,17 @@ static uint16_t *bankWords(Tag *t, int bank, int *words, uint16_t reserved[4])
 
 EXPORT uint32_t OpenUHFReader(intptr_t *hReader)
 {
-    if (!loadField()) return UR_ERR_DEVICENOTFOUND;
-    for (int i = 0; i < MAX_HANDLES; i++) {
-        if (handles[i] == 0) {
-            handles[i] = nextHandle++;
-            *hReader = handles[i];
-            return UR_OK;
-        }
-    }
-    return UR_ERR_DEVICENOTFOUND;
+    intptr_t *empty = slot(0);
+    if (!loadField() || empty == NULL) return UR_ERR_DEVICENOTFOUND;
+    *hReader = *empty = nextHandle++;
+    return UR_OK;
 }
 
 EXPORT uint32_t CloseUHFReader(intptr_t hReader)
 {
-    for (int i = 0; hReader != 0 && i < MAX_HANDLES; i++) {
-        if (handles[i] == hReader) {
-            handles[i] = 0;
-            return UR_OK;
-        }
-    }
-    return UR_ERR_INVALID_HANDLE;
+    if (!isOpen(hReader)) return UR_ERR_INVALID_HANDLE;
+    *slot(hReader) = 0;
+    return UR_OK;
 }
 
 EXPORT uint32_t GetPower(intptr_t hReader, uint32_t *RFPower)
@@ -157,10 +170,7 @@ static uint32_t copyTag(uint8_t *pEPC, int *pEPCLen, int *pRssi)
     Tag *t = &tags[cursor];
     int len = t->epcWords * 2;
     if (*pEPCLen < len) return UR_ERR_BUFFERTOOSMALL;
-    for (int i = 0; i < t->epcWords; i++) {
-        pEPC[2 * i] = (uint8_t)(t->epc[i] >> 8);
-        pEPC[2 * i + 1] = (uint8_t)t->epc[i];
-    }
+    epcBytes(t, pEPC);
     *pEPCLen = len;
     *pRssi = t->rssi;
     cursor++;
@@ -182,14 +192,13 @@ EXPORT uint32_t NextTag(intptr_t hReader, uint8_t *pEPC, int *pEPCLen, int *pRss
 
 EXPORT uint32_t SelectTag(intptr_t hReader, const uint8_t *pEPC, int EPCLen)
 {
+    uint8_t epc[2 * MAX_EPC_WORDS];
     if (!isOpen(hReader)) return UR_ERR_INVALID_HANDLE;
     for (int i = 0; i < tagCount; i++) {
         Tag *t = &tags[i];
         if (t->killed || t->epcWords * 2 != EPCLen) continue;
-        int same = 1;
-        for (int w = 0; w < t->epcWords; w++)
-            same &= pEPC[2 * w] == (uint8_t)(t->epc[w] >> 8) && pEPC[2 * w + 1] == (uint8_t)t->epc[w];
-        if (same) {
+        epcBytes(t, epc);
+        if (memcmp(epc, pEPC, (size_t)EPCLen) == 0) {
             selected = t;
             return UR_OK;
         }
@@ -201,8 +210,8 @@ EXPORT uint32_t SelectTag(intptr_t hReader, const uint8_t *pEPC, int EPCLen)
 static uint32_t checkRange(intptr_t hReader, int bank, int address, int count, uint16_t **mem, uint16_t reserved[4])
 {
     int words = 0;
-    if (!isOpen(hReader)) return UR_ERR_INVALID_HANDLE;
-    if (selected == NULL) return UR_ERR_NOREPLY;
+    uint32_t err = checkSelected(hReader);
+    if (err != UR_OK) return err;
     *mem = bankWords(selected, bank, &words, reserved);
     if (*mem == NULL) return UR_ERR_INVALID_PARAMETER2;
     if (address < 0 || count < 0 || address + count > words) return UR_ERR_MEMORY_OVERRUN;
@@ -236,8 +245,8 @@ EXPORT uint32_t WriteTag(intptr_t hReader, int Bank, int Address, const uint8_t 
 
 EXPORT uint32_t KillTag(intptr_t hReader, const uint8_t *pPasscode, int PasscodeLen)
 {
-    if (!isOpen(hReader)) return UR_ERR_INVALID_HANDLE;
-    if (selected == NULL) return UR_ERR_NOREPLY;
+    uint32_t err = checkSelected(hReader);
+    if (err != UR_OK) return err;
     if (selected->kill == 0 || !passcodeIs(pPasscode, PasscodeLen, selected->kill)) return UR_ERR_KILL;
     selected->killed = 1;
     selected = NULL;
@@ -246,8 +255,8 @@ EXPORT uint32_t KillTag(intptr_t hReader, const uint8_t *pPasscode, int Passcode
 
 EXPORT uint32_t LockTag(intptr_t hReader, int Action, int Bank, const uint8_t *pPasscode, int PasscodeLen)
 {
-    if (!isOpen(hReader)) return UR_ERR_INVALID_HANDLE;
-    if (selected == NULL) return UR_ERR_NOREPLY;
+    uint32_t err = checkSelected(hReader);
+    if (err != UR_OK) return err;
     if (Action < 0 || Action > 3 || Bank < 0 || Bank > 3) return UR_ERR_INVALID_PARAMETER2;
     int state = selected->lock[Bank];
     if (state == 1 || state == 3 || !passcodeIs(pPasscode, PasscodeLen, selected->access)) return UR_ERR_LOCK;
