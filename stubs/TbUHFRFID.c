@@ -33,8 +33,7 @@ typedef struct {
     uint16_t epc[MAX_EPC_WORDS];
     int epcWords;
     int rssi;
-    uint32_t access;
-    uint32_t kill;
+    uint16_t reserved[4];
     uint16_t tid[4];
     uint16_t user[32];
     int lock[4];
@@ -78,6 +77,15 @@ static void epcBytes(const Tag *t, uint8_t *out)
     }
 }
 
+#define KILL_PASSWORD 0
+#define ACCESS_PASSWORD 2
+
+/* A password of the reserved bank, from its two words. */
+static uint32_t password(const Tag *t, int at)
+{
+    return ((uint32_t)t->reserved[at] << 16) | t->reserved[at + 1];
+}
+
 static int hexWord(const char *s, uint16_t *w)
 {
     char buf[5] = {0};
@@ -94,13 +102,16 @@ static int loadField(void)
     if (!f) return 0;
     char epc[4 * MAX_EPC_WORDS + 1];
     Tag t;
+    uint32_t access, kill;
     tagCount = 0;
     while (tagCount < MAX_TAGS) {
         memset(&t, 0, sizeof t);
-        int n = fscanf(f, "%2048s %d %8x %8x", epc, &t.rssi, &t.access, &t.kill);
+        int n = fscanf(f, "%2048s %d %8x %8x", epc, &t.rssi, &access, &kill);
         if (n != 4) break;
         size_t len = strlen(epc);
         if (len % 4 != 0) continue;
+        t.reserved[0] = (uint16_t)(kill >> 16); t.reserved[1] = (uint16_t)kill;
+        t.reserved[2] = (uint16_t)(access >> 16); t.reserved[3] = (uint16_t)access;
         t.epcWords = (int)(len / 4);
         int ok = 1;
         for (int i = 0; i < t.epcWords; i++) ok &= hexWord(epc + 4 * i, &t.epc[i]);
@@ -119,13 +130,10 @@ static int passcodeIs(const uint8_t *p, int len, uint32_t value)
 }
 
 /* Gives the bank's words, and their number; NULL for a bank outside 0..3. */
-static uint16_t *bankWords(Tag *t, int bank, int *words, uint16_t reserved[4])
+static uint16_t *bankWords(Tag *t, int bank, int *words)
 {
     switch (bank) {
-    case 0:
-        reserved[0] = (uint16_t)(t->kill >> 16); reserved[1] = (uint16_t)t->kill;
-        reserved[2] = (uint16_t)(t->access >> 16); reserved[3] = (uint16_t)t->access;
-        *words = 4; return reserved;
+    case 0: *words = 4; return t->reserved;
     case 1: *words = t->epcWords; return t->epc;
     case 2: *words = 4; return t->tid;
     case 3: *words = 32; return t->user;
@@ -207,12 +215,12 @@ EXPORT uint32_t SelectTag(intptr_t hReader, const uint8_t *pEPC, int EPCLen)
 }
 
 /* Checks the handle, the selected tag, the bank and the range of a read or a write. */
-static uint32_t checkRange(intptr_t hReader, int bank, int address, int count, uint16_t **mem, uint16_t reserved[4])
+static uint32_t checkRange(intptr_t hReader, int bank, int address, int count, uint16_t **mem)
 {
     int words = 0;
     uint32_t err = checkSelected(hReader);
     if (err != UR_OK) return err;
-    *mem = bankWords(selected, bank, &words, reserved);
+    *mem = bankWords(selected, bank, &words);
     if (*mem == NULL) return UR_ERR_INVALID_PARAMETER2;
     if (address < 0 || count < 0 || address + count > words) return UR_ERR_MEMORY_OVERRUN;
     return UR_OK;
@@ -220,8 +228,8 @@ static uint32_t checkRange(intptr_t hReader, int bank, int address, int count, u
 
 EXPORT uint32_t ReadTag(intptr_t hReader, int Bank, int Address, const uint8_t *pPasscode, int PasscodeLen, uint16_t *pData, int DataLen)
 {
-    uint16_t reserved[4], *mem;
-    uint32_t err = checkRange(hReader, Bank, Address, DataLen, &mem, reserved);
+    uint16_t *mem;
+    uint32_t err = checkRange(hReader, Bank, Address, DataLen, &mem);
     if (err != UR_OK) return err;
     memcpy(pData, mem + Address, (size_t)DataLen * 2);
     return UR_OK;
@@ -229,17 +237,13 @@ EXPORT uint32_t ReadTag(intptr_t hReader, int Bank, int Address, const uint8_t *
 
 EXPORT uint32_t WriteTag(intptr_t hReader, int Bank, int Address, const uint8_t *pPasscode, int PasscodeLen, const uint16_t *pData, int DataLen)
 {
-    uint16_t reserved[4], *mem;
-    uint32_t err = checkRange(hReader, Bank, Address, DataLen, &mem, reserved);
+    uint16_t *mem;
+    uint32_t err = checkRange(hReader, Bank, Address, DataLen, &mem);
     if (err != UR_OK) return err;
     int state = selected->lock[Bank];
-    if (state == 3 || (state == 2 && !passcodeIs(pPasscode, PasscodeLen, selected->access)))
+    if (state == 3 || (state == 2 && !passcodeIs(pPasscode, PasscodeLen, password(selected, ACCESS_PASSWORD))))
         return UR_ERR_MEMORY_LOCKED;
     memcpy(mem + Address, pData, (size_t)DataLen * 2);
-    if (Bank == 0) {
-        selected->kill = ((uint32_t)reserved[0] << 16) | reserved[1];
-        selected->access = ((uint32_t)reserved[2] << 16) | reserved[3];
-    }
     return UR_OK;
 }
 
@@ -247,7 +251,8 @@ EXPORT uint32_t KillTag(intptr_t hReader, const uint8_t *pPasscode, int Passcode
 {
     uint32_t err = checkSelected(hReader);
     if (err != UR_OK) return err;
-    if (selected->kill == 0 || !passcodeIs(pPasscode, PasscodeLen, selected->kill)) return UR_ERR_KILL;
+    uint32_t kill = password(selected, KILL_PASSWORD);
+    if (kill == 0 || !passcodeIs(pPasscode, PasscodeLen, kill)) return UR_ERR_KILL;
     selected->killed = 1;
     selected = NULL;
     return UR_OK;
@@ -259,7 +264,7 @@ EXPORT uint32_t LockTag(intptr_t hReader, int Action, int Bank, const uint8_t *p
     if (err != UR_OK) return err;
     if (Action < 0 || Action > 3 || Bank < 0 || Bank > 3) return UR_ERR_INVALID_PARAMETER2;
     int state = selected->lock[Bank];
-    if (state == 1 || state == 3 || !passcodeIs(pPasscode, PasscodeLen, selected->access)) return UR_ERR_LOCK;
+    if (state == 1 || state == 3 || !passcodeIs(pPasscode, PasscodeLen, password(selected, ACCESS_PASSWORD))) return UR_ERR_LOCK;
     selected->lock[Bank] = Action;
     return UR_OK;
 }
