@@ -21,15 +21,15 @@ namespace Lorvolin.Dormenex.UhfRfid.Tests
 
         private static readonly byte[] NoPasscode = new byte[4];
         private static readonly string LongEpc = string.Concat(Enumerable.Range(0, 36).Select(i => (0x4000 + i).ToString("X4")));
+        private static readonly string FieldPath = Path.GetTempFileName();
 
         /// <summary>
         /// Writes a field of tags ("EPC RSSI access kill" a line) where the stand-in reads it.
         /// </summary>
         private static void SetField(params string[] lines)
         {
-            string path = Path.GetTempFileName();
-            File.WriteAllLines(path, lines);
-            SetEnv("TBUHFRFID_FIELD", path, 1);
+            File.WriteAllLines(FieldPath, lines);
+            SetEnv("TBUHFRFID_FIELD", FieldPath, 1);
         }
 
         /// <summary>
