@@ -367,6 +367,9 @@ namespace Lorvolin.Dormenex.UhfRfid
                 case UR_ERR_NONSPECIFIC:
                     return "Not supported by tag.";
 
+                case UR_ERR_READONLY_ADDRESS:
+                    return "Specified memory location is read-only or invalid.";
+
                 case UR_ERR_PCIE_RADIO_DISABLED:
                     return "Radio operation has been disabled.";
 
