@@ -3,7 +3,7 @@
  * It is not the module: it keeps a field of tags read from the text file named by the
  * environment variable TBUHFRFID_FIELD, one tag a line:
  *   EPC (hex, whole 16-bit words)  RSSI (int)  access password (8 hex)  kill password (8 hex)
- * and answers the library's eleven calls with the UR_ codes of UHfRfidException.cs.
+ * and answers the library's eleven calls with the UR_ codes of UhfRfidException.cs.
  * Built by TbUHFRFID.targets into libTbUHFRFID.dll.so beside the program that loads it.
  */
 #include <stdio.h>
