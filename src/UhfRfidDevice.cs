@@ -68,7 +68,7 @@ namespace Lorvolin.Dormenex.UhfRfid
             {
                 TagInfo tagInfo;
                 tagInfo = dllWrapper.FirstTag(reader);
-                tags.Add(CheckTags(tagInfo.EPC, tagInfo.Rssi));
+                tags.Add(CreateTag(tagInfo.EPC, tagInfo.Rssi));
                 // The scratch EPC array can be cleared because the tag constructor has already
                 // copied it.
                 Array.Clear(tagInfo.EPC, 0, tagInfo.EPC.Length);
@@ -78,7 +78,7 @@ namespace Lorvolin.Dormenex.UhfRfid
                 do
                 {
                     tagInfo = dllWrapper.NextTag(reader);
-                    tags.Add(CheckTags(tagInfo.EPC, tagInfo.Rssi));
+                    tags.Add(CreateTag(tagInfo.EPC, tagInfo.Rssi));
                     Array.Clear(tagInfo.EPC, 0, tagInfo.EPC.Length);
                 }
                 while (true);
@@ -104,7 +104,7 @@ namespace Lorvolin.Dormenex.UhfRfid
         /// <summary>
         /// Builds a tag whose operations are bound to this device's reader handle.
         /// </summary>
-        private UhfRfidTag CheckTags(byte[] epc, int rssi)
+        private UhfRfidTag CreateTag(byte[] epc, int rssi)
         {
             TagActionFunctions func = new TagActionFunctions();
             {

@@ -59,7 +59,7 @@ namespace Lorvolin.Dormenex.UhfRfid
         
         // cast functions
         private static Converter<short, UInt16> castShortToUShort = delegate(short src){ return (UInt16)src; };
-        private static Converter<UInt16, short> castUShortToshot = delegate(UInt16 src) { return (short)src; };
+        private static Converter<UInt16, short> castUShortToShort = delegate(UInt16 src) { return (short)src; };
 
 
         public UhfRfidDllWrapper()
@@ -251,7 +251,7 @@ namespace Lorvolin.Dormenex.UhfRfid
 
                 Int16[] tempdatai = new Int16[data.Length];
 
-                Array.ConvertAll(data, castUShortToshot).CopyTo(tempdatai,0);
+                Array.ConvertAll(data, castUShortToShort).CopyTo(tempdatai,0);
 
                 // Two bytes per word. For example, 4 words need an 8-byte buffer.
                 int datasize = (tempdatai.Length * 2);
@@ -301,15 +301,15 @@ namespace Lorvolin.Dormenex.UhfRfid
 
                 // Maps each enum value to the code the module expects. Any value outside the map
                 // throws UR_ERR_INVALID_PARAMETER.
-                Dictionary<LockAction, int> li = new Dictionary<LockAction, int>();
-                li.Add(LockAction.Accessible, 0);// read lock
-                li.Add(LockAction.AlwaysAccessible, 1);// read mildlock
-                li.Add(LockAction.PasscodeAccessible, 2);// lock
-                li.Add(LockAction.AlwaysNotAccessible, 3); //hardlock
+                Dictionary<LockAction, int> lockActionCodes = new Dictionary<LockAction, int>();
+                lockActionCodes.Add(LockAction.Accessible, 0);// read lock
+                lockActionCodes.Add(LockAction.AlwaysAccessible, 1);// read mildlock
+                lockActionCodes.Add(LockAction.PasscodeAccessible, 2);// lock
+                lockActionCodes.Add(LockAction.AlwaysNotAccessible, 3); //hardlock
                 
                 try
                 {
-                    uint err = NativeMethods.LockTag(reader, li[action], bank, pPasscodeHead, passcodeLen);
+                    uint err = NativeMethods.LockTag(reader, lockActionCodes[action], bank, pPasscodeHead, passcodeLen);
 
                     CheckAndThrowError(err);
                 }
