@@ -12,7 +12,7 @@ namespace Lorvolin.Dormenex.UhfRfid
         /// Native reader handle. IntPtr.Zero means closed, and IsOpen, Open and Close all test
         /// against it.
         /// </summary>
-        private nint reader = IntPtr.Zero;
+        private IntPtr reader = IntPtr.Zero;
         internal UhfRfidDevice()
         {
 
@@ -66,8 +66,7 @@ namespace Lorvolin.Dormenex.UhfRfid
             UhfRfidDllWrapper dllWrapper = UhfRfidDllSingleton.GetInstance();
             try
             {
-                TagInfo tagInfo;
-                tagInfo = dllWrapper.FirstTag(reader);
+                TagInfo tagInfo = dllWrapper.FirstTag(reader);
                 tags.Add(CreateTag(tagInfo.EPC, tagInfo.Rssi));
                 // The scratch EPC array can be cleared because the tag constructor has already
                 // copied it.
@@ -115,8 +114,7 @@ namespace Lorvolin.Dormenex.UhfRfid
                 func.Lock = new LockTag(this.LockTag);
             }
 
-            UhfRfidTag tag = new UhfRfidTag(func, epc, rssi);
-            return tag;
+            return new UhfRfidTag(func, epc, rssi);
         }
 
         private void SelectTag(byte[] epc)

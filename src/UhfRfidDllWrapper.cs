@@ -102,7 +102,7 @@ namespace Lorvolin.Dormenex.UhfRfid
         }
         public void SetPower(IntPtr reader, int power)
         {
-            CheckAndThrowError(NativeMethods.SetPower(reader, (int)power));
+            CheckAndThrowError(NativeMethods.SetPower(reader, power));
         }
 
         /// <summary>
@@ -158,14 +158,12 @@ namespace Lorvolin.Dormenex.UhfRfid
 
         public TagInfo FirstTag(IntPtr reader)
         {
-            UhfRfidDllWrapper.GetTagFunc func = new UhfRfidDllWrapper.GetTagFunc(NativeMethods.FirstTag);
-            return this.GetTag(reader, func);
+            return this.GetTag(reader, NativeMethods.FirstTag);
         }
 
         public TagInfo NextTag(IntPtr reader)
         {
-            UhfRfidDllWrapper.GetTagFunc func = new UhfRfidDllWrapper.GetTagFunc(NativeMethods.NextTag);
-            return this.GetTag(reader, func);
+            return this.GetTag(reader, NativeMethods.NextTag);
         }
 
         public void SelectTag(IntPtr reader, byte[] epc)
@@ -249,18 +247,16 @@ namespace Lorvolin.Dormenex.UhfRfid
 
 
 
-                Int16[] tempdatai = new Int16[data.Length];
-
-                Array.ConvertAll(data, castUShortToShort).CopyTo(tempdatai,0);
+                Int16[] tempdata = Array.ConvertAll(data, castUShortToShort);
 
                 // Two bytes per word. For example, 4 words need an 8-byte buffer.
-                int datasize = (tempdatai.Length * 2);
+                int datasize = (tempdata.Length * 2);
 
                 pDataHead = Marshal.AllocCoTaskMem(datasize);
-                Marshal.Copy(tempdatai, 0, pDataHead, tempdatai.Length);
+                Marshal.Copy(tempdata, 0, pDataHead, tempdata.Length);
 
                 // The data length is passed in words, not bytes.
-                uint err = NativeMethods.WriteTag(reader, bank, address, pPasscodeHead, passcodeLen, pDataHead, tempdatai.Length);
+                uint err = NativeMethods.WriteTag(reader, bank, address, pPasscodeHead, passcodeLen, pDataHead, tempdata.Length);
 
                 CheckAndThrowError(err);
             }
